@@ -46,7 +46,13 @@ namespace quameVik.CoreCefSharp
         /// The status code is cast directly to CefErrorCode and the url becomes FailedUrl.
         /// ErrorText is always empty here.
         /// </summary>
-        public WebBrowserNavigateErrorEventArgs(string url, string frame, int statusCode, bool cancel) : base((CefErrorCode)statusCode, "", url) { }
+        public WebBrowserNavigateErrorEventArgs(string url, string frame, int statusCode, bool cancel) : base((CefErrorCode)statusCode, "", url)
+        {
+            Url = url;
+            Frame = frame;
+            StatusCode = statusCode;
+            Cancel = cancel;
+        }
     }
 
     /// <summary>
@@ -209,6 +215,7 @@ namespace quameVik.CoreCefSharp
         /// </summary>
         public WebBrowserNavigatingEventArgs(Uri url, string targetFrameName) : base(url.AbsoluteUri, false, false)
         {
+            TargetFrame = targetFrameName;
         }
 
         //V0.3.9

@@ -37,6 +37,11 @@ namespace quameVik.CoreCefSharp.Logger
             Log(logMsg, funcName, string.Empty);
         }
 
+        public static void Log(string msg)
+        {
+            Log(msg, string.Empty, string.Empty);
+        }
+
         public static void LogTimeDifference(DateTime dt, string funcName)
         {
             // Both times are converted to East-8 before subtracting. An interval of 0.5 s prints
