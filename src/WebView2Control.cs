@@ -1608,7 +1608,7 @@ namespace quameVik.CoreCefSharp
                 this.UncaughtError?.Invoke(sender, e);
             });
         }
-        private async void InitializeWebView2Environment()
+        private async Task InitializeWebView2Environment()
         {
             string cachepath = "";
             if (!_cachePath.IsEmpty())
@@ -2015,14 +2015,14 @@ namespace quameVik.CoreCefSharp
         {
             _preInitializeStartUrl = url;
             this._navdateTime = DateTime.Now;
-            InitializeWebView2Environment();
+            await InitializeWebView2Environment();
+            InitialWebView2Events();
             await _webView.EnsureCoreWebView2Async(_webView2Environment);
             if (_webView?.CoreWebView2 != null)
             {
                 InitializeCoreWebView2Setting();
                 AddRemoteObject("TBWebView", new BindingJsObject(this) { Name = "TBWebViewBindingJavaScript" });
                 _webView.Location = Point.Empty;
-                InitialWebView2Events();
                 CreateCustomContextMenu();                
                 InitializeCoreWebEvents();
                 LogContext.LogTimeDifference(this._navdateTime, $"Control Name:{this.Name}'s initializing");
