@@ -2156,7 +2156,7 @@ namespace quameVik.CoreCefSharp
                         {
                             this.Parent.Tag = this.Parent.Size;
                         }
-                        this.Size = ((Size)this.Parent.Tag) - this.BodySize;
+                        base.Size = ((Size)this.Parent.Tag) - this.BodySize;
                     }
                     if (!this.KeepParentSize && this.Parent != null)
                     {
