@@ -53,6 +53,7 @@ namespace quameVik.CoreCefSharp.Tests
         public void ShutdownRunsHandlersOnceAndClosesTheLog()
         {
             var folder = Ui.LogFolder + "\\shutdown";
+            Logger.LogContext.Close(); // an open log keeps its file until closed
             Assert.True(CefSharpSetting.InitializedSettings(logFolder: folder));
             int calls = 0;
             CefSharpSetting.OnShutdowned += (s, e) => calls++;

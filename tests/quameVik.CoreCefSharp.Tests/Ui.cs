@@ -112,6 +112,7 @@ namespace quameVik.CoreCefSharp.Tests
     internal sealed class Browser : IDisposable
     {
         private readonly List<string> _events = new List<string>();
+        private readonly List<string> _scripts = new List<string>();
 
         internal Browser(Func<WebView2Control> create, Action<WebView2Control> setUp = null)
         {
@@ -130,6 +131,15 @@ namespace quameVik.CoreCefSharp.Tests
                 Control.ChangedProgress += (s, p) => Add($"Progress {p}");
                 Control.OnDocumentAvailableMainFrame += (s, e) => Add("DocumentAvailable");
                 Control.NewMessage += (s, msg) => Add($"NewMessage {msg}");
+                if (Control._webView != null)
+                {
+                    // The page: records each script it is handed and answers with Answer.
+                    Control._webView.CoreWebView2InitializationCompleted += (s, e) => Core.PageScript = script =>
+                    {
+                        lock (_scripts) _scripts.Add(script);
+                        return Answer?.Invoke(script);
+                    };
+                }
             });
         }
 
@@ -144,6 +154,13 @@ namespace quameVik.CoreCefSharp.Tests
         internal string[] Events
         {
             get { lock (_events) return _events.ToArray(); }
+        }
+
+        internal Func<string, string> Answer { get; set; }
+
+        internal string[] Scripts
+        {
+            get { lock (_scripts) return _scripts.ToArray(); }
         }
 
         internal void Add(string e)
