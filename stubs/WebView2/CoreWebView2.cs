@@ -55,8 +55,6 @@ namespace Microsoft.Web.WebView2.Core
             Environment = environment;
         }
 
-        public event EventHandler<CoreWebView2NavigationStartingEventArgs> NavigationStarting;
-        public event EventHandler<CoreWebView2NavigationCompletedEventArgs> NavigationCompleted;
         public event EventHandler<CoreWebView2SourceChangedEventArgs> SourceChanged;
         public event EventHandler<CoreWebView2ContentLoadingEventArgs> ContentLoading;
         public event EventHandler<CoreWebView2DOMContentLoadedEventArgs> DOMContentLoaded;
@@ -172,7 +170,7 @@ namespace Microsoft.Web.WebView2.Core
             int id = 0;
             foreach (var name in new[] { "back", "forward", "reload", "saveAs", "print", "inspectElement" })
             {
-                args.MenuItems.Add(new CoreWebView2ContextMenuItem(name, name, CoreWebView2ContextMenuItemKind.Command, ++id, null));
+                args.MenuItems.Add(new CoreWebView2ContextMenuItem(name, CoreWebView2ContextMenuItemKind.Command, ++id, null));
             }
             ContextMenuRequested?.Invoke(this, args);
             return args.MenuItems;
@@ -216,7 +214,6 @@ namespace Microsoft.Web.WebView2.Core
         private async void Run(string uri, int index, ulong id, CancellationToken token)
         {
             var starting = new CoreWebView2NavigationStartingEventArgs(uri, id);
-            NavigationStarting?.Invoke(this, starting);
             _control.OnNavigationStarting(starting);
             if (starting.Cancel || token.IsCancellationRequested)
             {
@@ -269,7 +266,6 @@ namespace Microsoft.Web.WebView2.Core
         private void Complete(ulong id, Outcome outcome)
         {
             var args = new CoreWebView2NavigationCompletedEventArgs(id, outcome.Error, outcome.Status);
-            NavigationCompleted?.Invoke(this, args);
             _control.OnNavigationCompleted(args);
         }
 

@@ -10,7 +10,7 @@ namespace Microsoft.Web.WebView2.Core
 {
     public enum CoreWebView2ScrollbarStyle { Default, FluentOverlay }
 
-    public enum CoreWebView2ContextMenuItemKind { Command, CheckBox, Radio, Separator, Submenu }
+    public enum CoreWebView2ContextMenuItemKind { Command, Separator }
 
     public enum CoreWebView2BrowserProcessExitKind { Normal, Failed }
 
@@ -22,14 +22,10 @@ namespace Microsoft.Web.WebView2.Core
             object customSchemeRegistrations = null)
         {
             AdditionalBrowserArguments = additionalBrowserArguments;
-            Language = language;
-            TargetCompatibleBrowserVersion = targetCompatibleBrowserVersion;
             AllowSingleSignOnUsingOSPrimaryAccount = allowSingleSignOnUsingOSPrimaryAccount;
         }
 
         public string AdditionalBrowserArguments { get; set; }
-        public string Language { get; set; }
-        public string TargetCompatibleBrowserVersion { get; set; }
         public bool AllowSingleSignOnUsingOSPrimaryAccount { get; set; }
         public bool AreBrowserExtensionsEnabled { get; set; }
         public CoreWebView2ScrollbarStyle ScrollBarStyle { get; set; }
@@ -51,9 +47,8 @@ namespace Microsoft.Web.WebView2.Core
 
         private static int _nextCommandId = 50000;
 
-        private CoreWebView2Environment(string browserExecutableFolder, string userDataFolder, CoreWebView2EnvironmentOptions options)
+        private CoreWebView2Environment(string userDataFolder, CoreWebView2EnvironmentOptions options)
         {
-            BrowserExecutableFolder = browserExecutableFolder;
             UserDataFolder = userDataFolder;
             Options = options ?? new CoreWebView2EnvironmentOptions();
         }
@@ -63,8 +58,6 @@ namespace Microsoft.Web.WebView2.Core
 #pragma warning restore CS0067
 
         public string BrowserVersionString => StandInVersion;
-
-        public string BrowserExecutableFolder { get; }
 
         public string UserDataFolder { get; }
 
@@ -88,12 +81,12 @@ namespace Microsoft.Web.WebView2.Core
             {
                 Directory.CreateDirectory(userDataFolder);
             }
-            return Task.FromResult(new CoreWebView2Environment(browserExecutableFolder, userDataFolder, options));
+            return Task.FromResult(new CoreWebView2Environment(userDataFolder, options));
         }
 
         public CoreWebView2ContextMenuItem CreateContextMenuItem(string label, Stream iconStream, CoreWebView2ContextMenuItemKind kind)
         {
-            return new CoreWebView2ContextMenuItem(label, label, kind, Interlocked.Increment(ref _nextCommandId), iconStream);
+            return new CoreWebView2ContextMenuItem(label, kind, Interlocked.Increment(ref _nextCommandId), iconStream);
         }
     }
 }

@@ -8,25 +8,23 @@ namespace Microsoft.Web.WebView2.Core
 {
     public enum CoreWebView2WebErrorStatus
     {
-        Unknown, CertificateCommonNameIsIncorrect, CertificateExpired, ClientCertificateContainsErrors,
-        CertificateRevoked, CertificateIsInvalid, ServerUnreachable, Timeout, ErrorHttpInvalidServerResponse,
-        ConnectionAborted, ConnectionReset, Disconnected, CannotConnect, HostNameNotResolved, OperationCanceled,
-        RedirectFailed, UnexpectedError, ValidAuthenticationCredentialsRequired, ValidProxyAuthenticationRequired,
+        Unknown, ServerUnreachable, Timeout, ConnectionAborted, ConnectionReset, Disconnected, CannotConnect,
+        HostNameNotResolved, OperationCanceled, RedirectFailed, UnexpectedError,
     }
 
-    public enum CoreWebView2ProcessFailedKind { BrowserProcessExited, RenderProcessExited, RenderProcessUnresponsive }
+    public enum CoreWebView2ProcessFailedKind { BrowserProcessExited, RenderProcessExited }
 
-    public enum CoreWebView2ProcessFailedReason { Unexpected, Unresponsive, Terminated, Crashed, LaunchFailed, OutOfMemory }
+    public enum CoreWebView2ProcessFailedReason { Unexpected, Terminated }
 
-    public enum CoreWebView2ServerCertificateErrorAction { AlwaysAllow, Cancel, Default }
+    public enum CoreWebView2ServerCertificateErrorAction { Default }
 
-    public enum CoreWebView2WebResourceContext { All, Document, Stylesheet, Image, Media, Font, Script }
-
-    [Flags]
-    public enum CoreWebView2WebResourceRequestSourceKinds { None = 0, Document = 1, SharedWorker = 2, ServiceWorker = 4, All = -1 }
+    public enum CoreWebView2WebResourceContext { All, Document }
 
     [Flags]
-    public enum CoreWebView2BrowsingDataKinds { DiskCache = 8, AllDomStorage = 1, AllSite = 2, AllProfile = 65535 }
+    public enum CoreWebView2WebResourceRequestSourceKinds { None = 0, All = -1 }
+
+    [Flags]
+    public enum CoreWebView2BrowsingDataKinds { DiskCache = 8, AllProfile = 65535 }
 
     [Flags]
     public enum CoreWebView2PdfToolbarItems { None = 0 }
@@ -104,19 +102,18 @@ namespace Microsoft.Web.WebView2.Core
         public string FailureSourceModulePath { get; internal set; }
     }
 
-    /// <summary>Disposing it (or Complete) lets the runtime go on with the event.</summary>
+    /// <summary>Disposing it lets the runtime go on with the event; the stand-in's events wait for their handlers anyway.</summary>
     public class CoreWebView2Deferral : IDisposable
     {
-        public bool IsCompleted { get; private set; }
-        public void Complete() => IsCompleted = true;
-        public void Dispose() => Complete();
+        public void Dispose()
+        {
+        }
     }
 
     public class CoreWebView2ContextMenuItem
     {
-        internal CoreWebView2ContextMenuItem(string name, string label, CoreWebView2ContextMenuItemKind kind, int commandId, Stream icon)
+        internal CoreWebView2ContextMenuItem(string label, CoreWebView2ContextMenuItemKind kind, int commandId, Stream icon)
         {
-            Name = name;
             Label = label;
             Kind = kind;
             CommandId = commandId;
@@ -125,7 +122,6 @@ namespace Microsoft.Web.WebView2.Core
 
         public event EventHandler<object> CustomItemSelected;
 
-        public string Name { get; }
         public string Label { get; }
         public CoreWebView2ContextMenuItemKind Kind { get; }
         public int CommandId { get; }
@@ -140,7 +136,6 @@ namespace Microsoft.Web.WebView2.Core
         private readonly CoreWebView2Deferral _deferral = new CoreWebView2Deferral();
 
         public IList<CoreWebView2ContextMenuItem> MenuItems { get; } = new List<CoreWebView2ContextMenuItem>();
-        public bool Handled { get; set; }
         public CoreWebView2Deferral GetDeferral() => _deferral;
     }
 

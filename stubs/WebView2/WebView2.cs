@@ -74,8 +74,6 @@ namespace Microsoft.Web.WebView2.WinForms
 
         public void GoForward() => CoreWebView2?.GoForward();
 
-        public void Reload() => CoreWebView2?.Reload();
-
         public void Stop() => CoreWebView2?.Stop();
 
         /// <summary>The user's part (stand-in only): the user presses a key in the browser; true when handled.</summary>
