@@ -1245,6 +1245,7 @@ namespace quameVik.CoreCefSharp
             }
             var webView = (WebView2)sender;
             string srcUrl = webView.Source.AbsoluteUri;
+            this.Url = srcUrl;
             #region Url dragged as a file or not.
             _isFileProtocolDrop = srcUrl.StartsWithIgnoreCase("file:///") && AllowWebBrowserDrop;
             #endregion

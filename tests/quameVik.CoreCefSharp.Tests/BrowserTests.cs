@@ -131,6 +131,7 @@ namespace quameVik.CoreCefSharp.Tests
                 Assert.Equal(new[] { "Progress 0.1", "Loading True False False", "Navigating " + page },
                     events.Where(e => !e.StartsWith("Picture")).Take(3));
                 Assert.Contains($"Navigated {page} 200", events);
+                Assert.Equal(page, Ui.Run(() => browser.Control.Url));
                 Assert.Contains("Progress 1", events);
                 Assert.Empty(Ui.Run(() => browser.Control.Controls.OfType<PictureBox>().ToArray()));
             }
