@@ -12,8 +12,6 @@ namespace quameVik.CoreCefSharp.Tests
     [Collection("Shared state")]
     public class BrowserTests
     {
-        private static string Page() => "file:///" + Ui.TempFile(".html").TrimStart('/');
-
         public static IEnumerable<object[]> Kinds() => new[] { "CefWebBrowser", "tbWebBrowser", "tbWebBrowserEx", "BrowserTabUserControl" }.Select(k => new object[] { k });
 
         private static WebView2Control Create(string kind)
@@ -38,7 +36,7 @@ namespace quameVik.CoreCefSharp.Tests
                 Assert.Equal(new Size(16, 16), Ui.Run(() => picture.Image.Size));
                 Assert.Contains(browser.WebView, Ui.Run(() => browser.Control.Controls.Cast<Control>().ToArray()));
 
-                var page = Page();
+                var page = Ui.Page();
                 browser.Navigate(page);
                 Assert.Contains($"Navigated {page} 200", browser.Events);
                 var cache = Path.Combine(CefSharpSetting.LogFolder, (kind == "BrowserTabUserControl" ? "tab-cache" : "WebView2Control").Md5());
@@ -58,7 +56,7 @@ namespace quameVik.CoreCefSharp.Tests
             {
                 using (var browser = new Browser(() => new CefWebBrowser()))
                 {
-                    browser.Navigate(Page());
+                    browser.Navigate(Ui.Page());
                     var arguments = browser.Core.Environment.Options.AdditionalBrowserArguments;
                     Assert.Contains("--enable-logging --log-file=\"" + CefSharpSetting.LogFolder + "\\edge_debug.", arguments);
                     Assert.DoesNotContain("--disable-logging", arguments);
@@ -117,7 +115,7 @@ namespace quameVik.CoreCefSharp.Tests
         public void NavigationRaisesItsEventsAndShowsTheLoadingPictureWhileLoading()
         {
             Ui.Initialize();
-            var page = Page();
+            var page = Ui.Page();
             using (var browser = new Browser(() => new CefWebBrowser()))
             {
                 Ui.Run(() => browser.WebView.CoreWebView2InitializationCompleted += (s, e) =>
@@ -141,7 +139,7 @@ namespace quameVik.CoreCefSharp.Tests
         public void BackForwardReloadAndStopFollowTheHistory()
         {
             Ui.Initialize();
-            string a = Page(), b = Page(), server = Ui.Serve();
+            string a = Ui.Page(), b = Ui.Page(), server = Ui.Serve();
             using (var browser = new Browser(() => new CefWebBrowser()))
             {
                 browser.Navigate(a);

@@ -16,19 +16,17 @@ namespace quameVik.CoreCefSharp.Tests
     [Collection("Shared state")]
     public class PageTests
     {
-        private static string Page() => "file:///" + Ui.TempFile(".html").TrimStart('/');
-
         private static Browser Open(Action<WebView2Control> setUp = null, string url = null)
         {
             Ui.Initialize();
             var browser = new Browser(() => new CefWebBrowser(), setUp);
-            browser.Navigate(url ?? Page());
+            browser.Navigate(url ?? Ui.Page());
             return browser;
         }
 
         private static string LogText()
         {
-            return LogContextTests.ReadClosed(Path.Combine(CefSharpSetting.LogFolder, $"WebView2.{Logger.LogContext.ConvertToEast8Time(DateTime.Now):yyyyMMdd}.log"));
+            return LogContextTests.ReadClosed(Ui.DailyLog(CefSharpSetting.LogFolder));
         }
 
         [Fact]
@@ -226,10 +224,10 @@ namespace quameVik.CoreCefSharp.Tests
         [Fact]
         public void DeadRendererReloadsTheStartAddress()
         {
-            var start = Page();
+            var start = Ui.Page();
             using (var browser = Open(url: start))
             {
-                browser.Navigate(Page());
+                browser.Navigate(Ui.Page());
                 browser.Clear();
                 Ui.Run(() => browser.Core.KillRenderProcess());
                 browser.WaitFor(e => e == $"Navigated {start} 200");
@@ -239,7 +237,7 @@ namespace quameVik.CoreCefSharp.Tests
         [Fact]
         public void DebugLogOpensNewWindowsInPlaceAndLogsRequests()
         {
-            var target = Page();
+            var target = Ui.Page();
             using (var browser = Open(c => c.IsDebugLog = true))
             {
                 browser.Clear();

@@ -40,7 +40,7 @@ namespace quameVik.CoreCefSharp.Tests
             Assert.Equal(CoreWebView2Environment.StandInVersion, CefSharpSetting.CurrentWebView2Version);
             using (var browser = new Browser(() => new CefWebBrowser()))
             {
-                browser.Navigate("file:///" + Ui.TempFile(".html").TrimStart('/'));
+                browser.Navigate(Ui.Page());
                 Assert.True(Ui.Run(() => browser.Core.Settings.AreDevToolsEnabled && browser.Core.Settings.AreDefaultContextMenusEnabled));
             }
 
@@ -64,7 +64,7 @@ namespace quameVik.CoreCefSharp.Tests
 
             Assert.Equal(1, calls);
             Assert.False(CefSharpSetting.IsInitialized);
-            var log = Path.Combine(folder, $"WebView2.{Logger.LogContext.ConvertToEast8Time(DateTime.Now):yyyyMMdd}.log");
+            var log = Ui.DailyLog(folder);
             var text = File.ReadAllText(log);
             Assert.Contains("Microsoft Edge WebView:" + CoreWebView2Environment.StandInVersion, text);
             Assert.Contains("End to write log on", text);

@@ -67,11 +67,18 @@ namespace quameVik.CoreCefSharp.Tests
             Assert.True(CefSharpSetting.InitializedSettings(logFolder: LogFolder, severity: severity, lang: "en-US"));
         }
 
-        internal static string TempFile(string name, string content = "<html></html>")
+        /// <summary>A new page on disk, as a file:/// address.</summary>
+        internal static string Page()
         {
-            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + name);
-            File.WriteAllText(file, content);
-            return file;
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".html");
+            File.WriteAllText(file, "<html></html>");
+            return "file:///" + file.TrimStart('/');
+        }
+
+        /// <summary>The day's log file that InitializedSettings names in a log folder.</summary>
+        internal static string DailyLog(string folder)
+        {
+            return Path.Combine(folder, $"WebView2.{Logger.LogContext.ConvertToEast8Time(DateTime.Now):yyyyMMdd}.log");
         }
 
         internal static int FreePort()
