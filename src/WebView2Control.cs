@@ -650,7 +650,7 @@ namespace quameVik.CoreCefSharp
         {
             _coreWeb?.Stop();
         }        
-        private async void InitialAsyncWebView2(string url)
+        private async Task InitialAsyncWebView2(string url)
         {
             if (_coreWeb == null)
             {
@@ -672,7 +672,7 @@ namespace quameVik.CoreCefSharp
                 this._scrollBack = false;
             }
             url = url.FormatUrl();
-            InitialAsyncWebView2(url);
+            await InitialAsyncWebView2(url);
             if (_preInitializeStartUrl.IsEmpty())
             {                
                 _preInitializeStartUrl = url;
