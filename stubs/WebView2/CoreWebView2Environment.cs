@@ -73,7 +73,11 @@ namespace Microsoft.Web.WebView2.Core
             return StandInVersion;
         }
 
-        public static Task<CoreWebView2Environment> CreateAsync(string browserExecutableFolder = null,
+        /// <summary>
+        /// Completes later, on the caller's UI thread, as the runtime does once its browser process
+        /// has started.
+        /// </summary>
+        public static async Task<CoreWebView2Environment> CreateAsync(string browserExecutableFolder = null,
             string userDataFolder = null, CoreWebView2EnvironmentOptions options = null)
         {
             GetAvailableBrowserVersionString(browserExecutableFolder);
@@ -81,7 +85,8 @@ namespace Microsoft.Web.WebView2.Core
             {
                 Directory.CreateDirectory(userDataFolder);
             }
-            return Task.FromResult(new CoreWebView2Environment(userDataFolder, options));
+            await Task.Yield();
+            return new CoreWebView2Environment(userDataFolder, options);
         }
 
         public CoreWebView2ContextMenuItem CreateContextMenuItem(string label, Stream iconStream, CoreWebView2ContextMenuItemKind kind)

@@ -12,6 +12,7 @@ namespace Microsoft.Web.WebView2.WinForms
     public class WebView2 : Control, ISupportInitialize
     {
         private Uri _source;
+        private Task _initialization;
 
         public WebView2()
         {
@@ -33,7 +34,7 @@ namespace Microsoft.Web.WebView2.WinForms
 
         public bool CanGoForward => CoreWebView2 != null && CoreWebView2.CanGoForward;
 
-        /// <summary>Setting it navigates, initializing the browser first when needed.</summary>
+        /// <summary>Setting it navigates, once the browser is initialized (initializing it first when needed).</summary>
         public Uri Source
         {
             get { return CoreWebView2 == null ? _source : new Uri(CoreWebView2.Source); }
@@ -44,30 +45,41 @@ namespace Microsoft.Web.WebView2.WinForms
                 {
                     _ = EnsureCoreWebView2Async();
                 }
-                CoreWebView2.Navigate(value.AbsoluteUri);
+                else
+                {
+                    CoreWebView2.Navigate(value.AbsoluteUri);
+                }
             }
         }
 
+        /// <summary>Completes later, on the caller's UI thread, as the runtime does; a second call joins the first.</summary>
         public Task EnsureCoreWebView2Async(CoreWebView2Environment environment = null)
         {
-            if (CoreWebView2 == null)
+            if (_initialization == null || _initialization.IsFaulted)
             {
-                Exception error = null;
-                try
-                {
-                    CoreWebView2 = new CoreWebView2(this, environment ?? CoreWebView2Environment.CreateAsync().Result);
-                }
-                catch (Exception ex)
-                {
-                    error = ex;
-                }
-                CoreWebView2InitializationCompleted?.Invoke(this, new CoreWebView2InitializationCompletedEventArgs(error));
-                if (error != null)
-                {
-                    return Task.FromException(error);
-                }
+                _initialization = Initialize(environment);
             }
-            return Task.CompletedTask;
+            return _initialization;
+        }
+
+        private async Task Initialize(CoreWebView2Environment environment)
+        {
+            try
+            {
+                environment = environment ?? await CoreWebView2Environment.CreateAsync();
+                await Task.Yield();
+                CoreWebView2 = new CoreWebView2(this, environment);
+            }
+            catch (Exception ex)
+            {
+                CoreWebView2InitializationCompleted?.Invoke(this, new CoreWebView2InitializationCompletedEventArgs(ex));
+                throw;
+            }
+            CoreWebView2InitializationCompleted?.Invoke(this, new CoreWebView2InitializationCompletedEventArgs(null));
+            if (_source != null)
+            {
+                CoreWebView2.Navigate(_source.AbsoluteUri);
+            }
         }
 
         public void GoBack() => CoreWebView2?.GoBack();
@@ -100,7 +112,7 @@ namespace Microsoft.Web.WebView2.WinForms
         internal void OnNavigationCompleted(CoreWebView2NavigationCompletedEventArgs e)
         {
             NavigationCompleted?.Invoke(this, e);
-            Invalidate();
+            Refresh(); // paints the new address now: under Mono, Invalidate alone left it unpainted
         }
 
         protected override void OnPaint(PaintEventArgs e)

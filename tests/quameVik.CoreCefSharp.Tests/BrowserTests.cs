@@ -85,7 +85,9 @@ namespace quameVik.CoreCefSharp.Tests
                 });
                 Assert.Equal(Color.Red, Ui.Run(() => browser.WebView.BackColor));
                 Assert.Equal(120 - 65, Ui.Run(() => browser.Control.Height));
-                Assert.Equal(Ui.Run(() => browser.Control.ClientRectangle), Ui.Run(() => browser.WebView.Bounds));
+                // The Height setter gives the WebView2 the new height too; the control's next size
+                // change (here, the window system's answer) fits it to the client area again.
+                Ui.WaitFor(() => browser.Control.ClientRectangle == browser.WebView.Bounds, "the WebView2 to fit the control");
                 Assert.True(Ui.Run(() => browser.WebView.Visible));
                 Ui.Run(() => browser.Control.Visible = false);
                 Assert.False(Ui.Run(() => browser.WebView.Visible));

@@ -48,6 +48,18 @@ namespace quameVik.CoreCefSharp.Tests
         }
 
         [Fact]
+        public void ControlConstructedWithAnAddressTakesPageMessages()
+        {
+            Ui.Initialize();
+            using (var browser = new Browser(() => new CefWebBrowser(Ui.Page())))
+            {
+                Ui.WaitFor(() => browser.Core != null, "the end of initialization");
+                Ui.Run(() => browser.Core.PageCallHostObject("TBWebView", "SendMessage", "hi"));
+                browser.WaitFor(e => e == "NewMessage hi");
+            }
+        }
+
+        [Fact]
         public void MouseDownIsReportedWithThePageAddress()
         {
             var documents = new List<string>();
