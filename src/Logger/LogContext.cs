@@ -146,16 +146,16 @@ namespace quameVik.CoreCefSharp.Logger
         }
 
         /// <summary>
-        /// async void, so callers do not wait for the write to finish. GetBytes emits no BOM, and
-        /// each entry gets an extra CRLF.
+        /// Written and flushed at once, under _lock, so that no entry is lost to a write or flush
+        /// still running. GetBytes emits no BOM, and each entry gets an extra CRLF.
         /// </summary>
-        private static async void WriteFileStream(string fs)
+        private static void WriteFileStream(string fs)
         {
             try
             {
                 byte[] buffer = new UTF8Encoding(true).GetBytes(fs + "\r\n");
-                await _writer?.WriteAsync(buffer, 0, buffer.Length);
-                await _writer?.FlushAsync();
+                _writer?.Write(buffer, 0, buffer.Length);
+                _writer?.Flush();
             }
             catch { };
         }

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
 using quameVik.CoreCefSharp.Logger;
 using Xunit;
 
@@ -22,7 +21,6 @@ namespace quameVik.CoreCefSharp.Tests
 
         internal static string ReadClosed(string file)
         {
-            Thread.Sleep(200); // entries are written asynchronously
             LogContext.Close();
             using (var reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
             {
@@ -38,6 +36,21 @@ namespace quameVik.CoreCefSharp.Tests
             Assert.StartsWith("Starting to write log on East 8 TimeZone:", text);
             Assert.Contains("\t\thello world\t(MyFunc)\r\n", text);
             Assert.Contains("End to write log on", text);
+        }
+
+        [Fact]
+        public void EveryEntryReachesTheFileInOrder()
+        {
+            var text = Write(() =>
+            {
+                for (int i = 0; i < 500; i++)
+                {
+                    LogContext.Log($"entry {i}.", "F");
+                }
+            });
+
+            var entries = Regex.Matches(text, @"entry (\d+)\.").Cast<Match>().Select(m => int.Parse(m.Groups[1].Value));
+            Assert.Equal(Enumerable.Range(0, 500), entries);
         }
 
         [Fact]
@@ -57,7 +70,6 @@ namespace quameVik.CoreCefSharp.Tests
             var text = Write(() =>
             {
                 LogContext.Log("one", "F");
-                Thread.Sleep(200);
                 LogContext.Close();
                 LogContext.Log("two", "F");
             });

@@ -57,7 +57,6 @@ namespace quameVik.CoreCefSharp.Tests
             Assert.True(CefSharpSetting.InitializedSettings(logFolder: folder));
             int calls = 0;
             CefSharpSetting.OnShutdowned += (s, e) => calls++;
-            System.Threading.Thread.Sleep(200); // entries are written asynchronously
 
             CefSharpSetting.Shutdown();
             CefSharpSetting.Shutdown();
