@@ -50,7 +50,7 @@ namespace quameVik.CoreCefSharp.Extension
         /// <returns></returns>
         public static Dictionary<TKey, TValue> Cloneable<TKey, TValue>(this Dictionary<TKey, TValue> source)
         {
-            var copy = new Dictionary<TKey, TValue>();
+            var copy = new Dictionary<TKey, TValue>(source.Comparer);
             foreach (var item in source)
             {
                 copy.Add(item.Key, item.Value);
@@ -96,7 +96,9 @@ namespace quameVik.CoreCefSharp.Extension
             {
                 try
                 {
-                    unlocked = source.Remove(key);
+                    // Once Remove returns, the key is gone, whether this call or other code removed it.
+                    source.Remove(key);
+                    unlocked = true;
                 }
                 catch
                 {
@@ -137,7 +139,7 @@ namespace quameVik.CoreCefSharp.Extension
         /// <returns></returns>
         public static TValue GetValue<TKey, TValue>(this Dictionary<TKey, TValue> source, TKey key)
         {
-            if (source != null && source.ContainsKey(key) && key != null)
+            if (source != null && key != null && source.ContainsKey(key))
             {
                 return source[key];
             }

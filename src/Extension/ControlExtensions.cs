@@ -29,7 +29,7 @@ namespace quameVik.CoreCefSharp.Extension
                 {
                     return null;
                 }
-            } while (parent.GetType() != typeof(T));
+            } while (!(parent is T));
             return (T)parent;
         }
 

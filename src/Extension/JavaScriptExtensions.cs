@@ -12,12 +12,12 @@ namespace quameVik.CoreCefSharp.Extension
         // 需要清除的 Unicode 控制字符列表
         private static List<string> _listCtrlChars = new List<string>
         {
-            "\\u0000", "\\u0001", "\\u0002", "\\u0003", "\\u0005", 
+            "\\u0000", "\\u0001", "\\u0002", "\\u0003", "\\u0004", "\\u0005", 
             "\\u0006", "\\u0007", "\\u0008", "\\u0009", "\\u000A", 
             "\\u000B", "\\u000C", "\\u000D", "\\u000E", "\\u000F", 
-            "\\u0011", "\\u0012", "\\u0013", "\\u0014", "\\u0015", 
+            "\\u0010", "\\u0011", "\\u0012", "\\u0013", "\\u0014", "\\u0015", 
             "\\u0016", "\\u0017", "\\u0018", "\\u0019", "\\u001A", 
-            "\\u001B", "\\u001C", "\\u001D", "\\u001F", "\\u007F"
+            "\\u001B", "\\u001C", "\\u001D", "\\u001E", "\\u001F", "\\u007F"
         };
 
         private static string RemoveControlCharacters(string js)
@@ -37,7 +37,7 @@ namespace quameVik.CoreCefSharp.Extension
                         result.Append("\\'");
                         break;
                     case '\\':
-                        result.Append("\\\\\\\\");
+                        result.Append("\\\\");
                         break;
                     default:
                         result.Append(currentChar);
@@ -73,7 +73,7 @@ namespace quameVik.CoreCefSharp.Extension
         /// <returns></returns>
         private static string ReplaceJsonString(string js)
         {
-            return js.Replace("\\r", "\r").Replace("\\n", "\n").Replace("\\t", "\t");
+            return js.Replace("\r", "\\r").Replace("\n", "\\n").Replace("\t", "\\t");
         }
 
         /// <summary>

@@ -39,7 +39,7 @@ namespace quameVik.CoreCefSharp.Extension
         /// <returns></returns>
         public static bool IsDigit(this string str)
         {
-            bool result = true;
+            bool result = !string.IsNullOrEmpty(str);
             try
             {
                 for (int i = 0; i < str.Length; i++)

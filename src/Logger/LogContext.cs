@@ -96,26 +96,31 @@ namespace quameVik.CoreCefSharp.Logger
         }
 
         /// <summary>
-        /// Writes the end marker synchronously. The next Log call reopens the file and writes a new
-        /// start marker.
+        /// Writes the end marker synchronously, under _lock, and closes the file even when that
+        /// fails. The next Log call reopens the file and writes a new start marker.
         /// </summary>
         public static void Close()
         {
-            if (_writer != null)
+            lock (_lock)
             {
-                try
+                if (_writer != null)
                 {
-                    var dt = DateTime.Now;
-                    string strEndTime = "End to write log on " + $"East 8 TimeZone:{ConvertToEast8Time(dt):yyyy-MM-dd HH:mm:ss}, " + $"Local TimeZone:{dt:yyyy-MM-dd HH:mm:ss}\r\n";
+                    try
+                    {
+                        var dt = DateTime.Now;
+                        string strEndTime = "End to write log on " + $"East 8 TimeZone:{ConvertToEast8Time(dt):yyyy-MM-dd HH:mm:ss}, " + $"Local TimeZone:{dt:yyyy-MM-dd HH:mm:ss}\r\n";
 
-                    var buffer = new UTF8Encoding(true).GetBytes(strEndTime + "\r\n");
-                    _writer?.Write(buffer, 0, buffer.Length);
-                    _writer?.Flush();
-
-                    _writer.Close();
-                    _writer = null;
+                        var buffer = new UTF8Encoding(true).GetBytes(strEndTime + "\r\n");
+                        _writer?.Write(buffer, 0, buffer.Length);
+                        _writer?.Flush();
+                    }
+                    catch { }
+                    finally
+                    {
+                        try { _writer.Close(); } catch { }
+                        _writer = null;
+                    }
                 }
-                catch { }
             }
         }
 

@@ -11,7 +11,9 @@ namespace quameVik.CoreCefSharp.Tests
         public void CleanJsonForParsingDropsControlCharsAndEscapesQuotes()
         {
             Assert.Equal("it\\'s ab", " it's\u0001a\\u0002b\t ".CleanJsonForParsing());
-            Assert.Equal("a\\\\\\\\b", "a\\b".CleanJsonForParsing());
+            // Inside a quoted JS string each backslash must read back as one, and JSON escapes stay escapes.
+            Assert.Equal("a\\\\b", "a\\b".CleanJsonForParsing());
+            Assert.Equal("{\"m\":\"a\\\\nb\\\\tc\"}", "{\"m\":\"a\\nb\\tc\"}".CleanJsonForParsing());
             Assert.Null(((string)null).CleanJsonForParsing());
         }
 
