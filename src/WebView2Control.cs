@@ -36,7 +36,7 @@ namespace quameVik.CoreCefSharp
         private string _preInitializeStartUrl = "";
         private const int MAX_CAPACITY = 50;
         // Record the Scroll Position while navigating each webpage.
-        private static Dictionary<string, int> _historyPosition = new Dictionary<string, int>(MAX_CAPACITY);
+        private Dictionary<string, int> _historyPosition = new Dictionary<string, int>(MAX_CAPACITY);
         internal WebView2 _webView;
         internal CoreWebView2Async _coreWeb;
         private DateTime _navdateTime;
@@ -289,7 +289,7 @@ namespace quameVik.CoreCefSharp
         public event EventHandler<string> GotDocumentElement;
         private async void ExecuteHtmlBody(string script)
         {
-            var html = await _coreWeb?.ExecuteScriptAsync(script);
+            var html = _coreWeb == null ? null : await _coreWeb.ExecuteScriptAsync(script);
             if (!html.IsEmpty())
             {
                 try
@@ -589,7 +589,7 @@ namespace quameVik.CoreCefSharp
         #region Browser Operations
         public void Back()
         {
-            this._scrollBack = (bool)_webView?.CanGoBack;
+            this._scrollBack = _webView?.CanGoBack ?? false;
             if (_scrollBack)
             {
                 _webView?.GoBack();
@@ -600,7 +600,7 @@ namespace quameVik.CoreCefSharp
         {
             this._scrollBack = false;
             _historyPosition?.AddValue(_webView?.Source?.AbsoluteUri, 0);
-            if ((bool)_webView?.CanGoForward)
+            if (_webView?.CanGoForward ?? false)
             {
                 _webView?.GoForward();
             }
@@ -702,7 +702,7 @@ namespace quameVik.CoreCefSharp
                 ShowScroll();
                 async void ShowScroll()
                 {
-                    await _coreWeb?.ExecuteScriptAsync(script);
+                    if (_coreWeb != null) await _coreWeb.ExecuteScriptAsync(script);
                 }
             }
             catch
@@ -724,7 +724,7 @@ namespace quameVik.CoreCefSharp
         public async void ClearWebView2(DateTime startTime, DateTime endTime)
         {            
             var dataKinds = CoreWebView2BrowsingDataKinds.AllProfile;
-            await _coreWeb?.Profile.ClearBrowsingDataAsync(dataKinds, startTime, endTime);
+            if (_coreWeb != null) await _coreWeb.Profile.ClearBrowsingDataAsync(dataKinds, startTime, endTime);
         }
         #endregion
         #region Public Property
@@ -914,14 +914,14 @@ namespace quameVik.CoreCefSharp
         {
             get
             {
-                return (bool)_webView?.CoreWebView2?.CanGoBack;
+                return _webView?.CoreWebView2?.CanGoBack ?? false;
             }
         }
         public bool CanGoForward
         {
             get
             {
-                return (bool)_webView?.CoreWebView2?.CanGoForward;
+                return _webView?.CoreWebView2?.CanGoForward ?? false;
             }
         }
         /// <summary>
@@ -1241,6 +1241,7 @@ namespace quameVik.CoreCefSharp
         {
             if (this._isFileProtocolDrop)
             {
+                _webView2AsyncWait?.Set();
                 return;
             }
             var webView = (WebView2)sender;
@@ -1271,7 +1272,7 @@ namespace quameVik.CoreCefSharp
             }
             else
             {
-                if (this._isAirdroidProtcol) return; 
+                if (this._isAirdroidProtcol) { _webView2AsyncWait?.Set(); return; }
                 CefErrorCode cefErrorCode = CefErrorCode.None;
                 string strErrorText = "None";
                 switch (e.WebErrorStatus)
@@ -1530,8 +1531,7 @@ namespace quameVik.CoreCefSharp
         private void OnCustomItemSelectedMenuItem(object sender, object e)
         {
             CoreWebView2ContextMenuItem menuItem = (CoreWebView2ContextMenuItem)sender;
-            KeyValuePair<string, object> obj = _menuMethods[menuItem.CommandId];
-            if (obj.Value != null)
+            if (_menuMethods.TryGetValue(menuItem.CommandId, out KeyValuePair<string, object> obj) && obj.Value != null)
             {
                 this.MenuObjectRepository.TryCallMethodAsync(obj.Key, obj.Value);
             }
@@ -1628,7 +1628,6 @@ namespace quameVik.CoreCefSharp
             {
                 sb.Append("--lang=" + CefSharpSetting.LangName + " ");
                 sb.Append("--allow-insecure-localhost ")
-                  .Append("--allow-running-insecure-content ")                  
                   .Append("--disable-breakpad ")
                   .Append("--disable-extensions ")
                   .Append("--disable-plugins ")
@@ -1637,25 +1636,16 @@ namespace quameVik.CoreCefSharp
                   .Append("--disable-component-update ")                  
                   .Append("--disable-renderer-backgrounding ")
                   .Append("--disable-software-rasterizer ")
-                  .Append("--enable-features=msWebView2CancelInitialNavigation ")
-                .Append("--enable-features=HardwareMediaKeyHandling ")
-                  .Append("--enable-features=msWebView2TextureStream ")
-                  .Append("--disable-features=TranslateUI ")                  
-                  .Append("--disable-features=AutofillServerCommunication ")
-                  .Append("--enable-features=msEnhancedTextContrast ")
-                  .Append("--enable-features=msWebView2CodeCache ")
-                  .Append("--enable-features=UseBackgroundNativeThreadPool ")
-                  .Append("--enable-features=UseNativeThreadPool ")
-                  .Append("--enable-gpu-rasterization --enable-zero-copy  --enable-features=VaapiVideoDecoder --ignore-gpu-blocklist ")
+                  // The runtime reads only the last --enable-features and --disable-features, so each lists all its features.
+                  .Append("--enable-features=msWebView2CancelInitialNavigation,HardwareMediaKeyHandling,msWebView2TextureStream,")
+                  .Append("msEnhancedTextContrast,msWebView2CodeCache,UseBackgroundNativeThreadPool,UseNativeThreadPool,VaapiVideoDecoder,")
+                  .Append("msDelayLoadAuthenticationManager,msEdgeBestEffortFenceForStartup,BackForwardCache,ThirdPartyStoragePartitioning,")
+                  .Append("LightweightMode,IsolateOrigins,SitePerProcess,ProcessPerSite,NetworkServiceInProcessWithoutSandbox ")
+                  .Append("--disable-features=TranslateUI,AutofillServerCommunication,msHubApps,msAccountAutoSignIn,msSmartScreenProtection ")
+                  .Append("--enable-gpu-rasterization --enable-zero-copy  --ignore-gpu-blocklist ")
                   .Append("/prefetch:7 ")
-                  .Append("--enable-features=msDelayLoadAuthenticationManager ")
-                  .Append("--enable-features=msEdgeBestEffortFenceForStartup ")
-                  .Append("--disabled-features=msHubApps ")
-                  .Append("--enable-features=BackForwardCache ")
                   .Append("--use-system-proxy-resolver --winhttp-proxy-resolver ")
                   .Append("--edge-webview-is-background ")
-                  .Append("--enable-features=ThirdPartyStoragePartitioning ")
-                  .Append("--enable-features=LightweightMode ")
                   .Append("--enable-begin-frame-scheduling ")
                   .Append("--enable-direct-composition ")
                   .Append("--disable-gpu-vsync ")
@@ -1664,22 +1654,22 @@ namespace quameVik.CoreCefSharp
                   .Append("--enable-aggressive-domstorage-flushing ")
                   .Append("--disk-cache-size=104857600 ")
                   .Append("--high-dpi-support=1 --force-device-scale-factor=1 ")
-                  .Append("--enable-features=IsolateOrigins,SitePerProcess,ProcessPerSite ")
-                  .Append("--disable-features=msAccountAutoSignIn ")
                   .Append("--disable-java ")
                   .Append("--disable-blink-features=AutomationControlled ")
-                  .Append("--disable-features=msSmartScreenProtection ")
                   .Append("--enable-aggressive-domstorage-flushing ")
                   .Append("--thread-priority=high ")
                   .Append("--process-per-site ")
-                  .Append("--enable-features=NetworkServiceInProcessWithoutSandbox ")
                   .Append("--disable-gpu-watchdog ")
                   .Append("--allow-file-access-from-files ");
                 CefSharpSetting.DisabledWebSecurity = File.Exists(Path.Combine(Environment.CurrentDirectory, "web.dll"));
                 if (CefSharpSetting.Logseverity != CefLogSeverity.Disable || CefSharpSetting.DisabledWebSecurity == true)
                 {
-                    sb.Append("--disable-web-security ");
-                    sb.Append("--disable-site-isolation-trials ");
+                    if (CefSharpSetting.DisabledWebSecurity == true)
+                    {
+                        sb.Append("--allow-running-insecure-content ");
+                        sb.Append("--disable-web-security ");
+                        sb.Append("--disable-site-isolation-trials ");
+                    }
                     var eastTime = LogContext.ConvertToEast8Time(DateTime.Now);
                     string debugFolder = string.Format("{0}\\edge_debug.{1:yyyyMMdd}", CefSharpSetting.LogFolder, eastTime);
                     string logToFile = "\"" + debugFolder + "." + md5 + ".log\"";
@@ -2119,6 +2109,8 @@ namespace quameVik.CoreCefSharp
                     _picLoading?.Dispose();
                     _picLoading = null;
                 }
+                _webView2AsyncWait?.Set();
+                _webView2AsyncWait?.Dispose();
                 #endregion
             }
             catch (Exception ex)

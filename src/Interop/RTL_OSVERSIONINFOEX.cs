@@ -5,6 +5,7 @@ namespace quameVik.CoreCefSharp.Interop
     /// <summary>
     /// 系统API，系统版本信息.
     /// </summary>
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
     internal struct RTL_OSVERSIONINFOEX
     {
         internal uint dwOSVersionInfoSize;

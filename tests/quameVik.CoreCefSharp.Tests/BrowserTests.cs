@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using quameVik.CoreCefSharp.Extension;
 using Xunit;
@@ -45,6 +46,10 @@ namespace quameVik.CoreCefSharp.Tests
                 var arguments = browser.Core.Environment.Options.AdditionalBrowserArguments;
                 Assert.Contains("--lang=en-US ", arguments);
                 Assert.EndsWith("--disable-logging", arguments);
+                Assert.DoesNotContain("--allow-running-insecure-content", arguments);
+                // The runtime reads only the last of each switch, so each holds all its features.
+                Assert.Single(Regex.Matches(arguments, "--enable-features=").Cast<Match>());
+                Assert.Contains(",msHubApps", Regex.Matches(arguments, @"--disable-features=\S+").Cast<Match>().Single().Value);
             }
         }
 
@@ -60,6 +65,7 @@ namespace quameVik.CoreCefSharp.Tests
                     var arguments = browser.Core.Environment.Options.AdditionalBrowserArguments;
                     Assert.Contains("--enable-logging --log-file=\"" + CefSharpSetting.LogFolder + "\\edge_debug.", arguments);
                     Assert.DoesNotContain("--disable-logging", arguments);
+                    Assert.DoesNotContain("--disable-web-security", arguments);
                 }
             }
             finally
@@ -144,6 +150,7 @@ namespace quameVik.CoreCefSharp.Tests
             string a = Ui.Page(), b = Ui.Page(), server = Ui.Serve();
             using (var browser = new Browser(() => new CefWebBrowser()))
             {
+                Assert.False(Ui.Run(() => browser.Control.CanGoBack || browser.Control.CanGoForward));
                 browser.Navigate(a);
                 browser.Navigate(b);
                 Assert.True(Ui.Run(() => browser.Control.CanGoBack));

@@ -64,6 +64,7 @@ namespace quameVik.CoreCefSharp.Tests
         {
             var documents = new List<string>();
             var downs = new List<DocumentEventArgs>();
+            Open().Dispose(); // another control's end leaves this one's scroll positions alone
             using (var browser = Open(c =>
             {
                 c.AllowMouseDown = true;
@@ -73,11 +74,16 @@ namespace quameVik.CoreCefSharp.Tests
             {
                 Ui.WaitFor(() => documents.Count == 1, "DocumentCompleted");
                 Assert.Contains(browser.Scripts, s => s.Contains("document.addEventListener('mousedown'"));
+                browser.Answer = script => script.Contains("scrollY: window.scrollY") ? "{\"scrollY\":300}" : null;
 
                 Ui.Run(() => browser.Core.PagePostWebMessage("{\"type\":\"MouseDown\",\"x\":10,\"y\":20}"));
                 Ui.WaitFor(() => downs.Count == 1, "MouseDownDocument");
                 Assert.Equal(new object[] { "MouseDown", 10, 20, documents[0] }, new[] { downs[0].EventType, downs[0].X, downs[0].Y, downs[0].Contents });
-                Ui.WaitFor(() => browser.Scripts.Any(s => s.Contains("scrollY: window.scrollY")), "the scroll position script");
+                Ui.WaitFor(() => LogText().Contains("ScrollPosition=300"), "the scroll position");
+
+                browser.Navigate(Ui.Page());
+                Ui.Run(() => browser.Control.Back());
+                Ui.WaitFor(() => browser.Scripts.Contains("window.scrollTo({top: 300, behavior: 'smooth'});"), "the scroll back");
             }
         }
 
@@ -224,6 +230,7 @@ namespace quameVik.CoreCefSharp.Tests
                 Assert.Null(items[2].Icon);
 
                 Ui.Run(() => items[0].UserSelect());
+                Ui.Run(() => items[2].UserSelect());
                 Assert.Equal(new[] { "CopyText payload" }, repository.Calls);
 
                 var core = browser.Core;
@@ -270,6 +277,9 @@ namespace quameVik.CoreCefSharp.Tests
                 using (var browser = Open(url: refused))
                 {
                     Assert.True(CefSharpSetting.DisabledWebSecurity);
+                    var arguments = browser.Core.Environment.Options.AdditionalBrowserArguments;
+                    Assert.Contains("--disable-web-security ", arguments);
+                    Assert.Contains("--allow-running-insecure-content ", arguments);
                     Assert.Contains("\"errorText\":\"net::ERR_CONNECTION_REFUSED\"", LogText());
                 }
             }
