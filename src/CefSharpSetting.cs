@@ -42,7 +42,7 @@ namespace quameVik.CoreCefSharp
         /// <summary>
         /// Browser Executable folder
         /// </summary>
-        internal static string BrowserExecutableFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Microsoft\\EdgeWebView\\109.0.1518.140");
+        internal static string BrowserExecutableFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Microsoft\\EdgeWebView\\" + EdgeView.__WIN7_EDGEWEBVIEW_VERSION__);
 
         /// <summary>
         /// Executable folder
@@ -152,7 +152,7 @@ namespace quameVik.CoreCefSharp
 
                     if (dwMajorVersion == 6 && dwMinorVersion == 1)
                     {
-                        ver = "Win7.WebView2.109.0.1518.140";
+                        ver = "Win7.WebView2." + EdgeView.__WIN7_EDGEWEBVIEW_VERSION__;
                     }
                 }
             }

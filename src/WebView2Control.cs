@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
-using CoreWebView2Async = Microsoft.Web.WebView2.Core.CoreWebView2;
 using System.Drawing;
 using System.Text;
 using System.Diagnostics;
@@ -38,7 +37,7 @@ namespace quameVik.CoreCefSharp
         // Record the Scroll Position while navigating each webpage.
         private Dictionary<string, int> _historyPosition = new Dictionary<string, int>(MAX_CAPACITY);
         internal WebView2 _webView;
-        internal CoreWebView2Async _coreWeb;
+        internal CoreWebView2 _coreWeb;
         private DateTime _navdateTime;
         private bool _isDisposed;
         private bool _isAirdroidProtcol;
@@ -1182,7 +1181,7 @@ namespace quameVik.CoreCefSharp
                 InitializeCoreWebView2Setting();
                 AddRemoteObject("TBWebView", new BindingJsObject(this) { Name = "TBWebViewBindingJavaScript" });
                 _webView.CoreWebView2InitializationCompleted -= OnInitializationCompleted;
-                if (!_webView2Environment.BrowserVersionString.EqualsIgnoreCase("109.0.1518.140"))
+                if (!_webView2Environment.BrowserVersionString.EqualsIgnoreCase(EdgeView.__WIN7_EDGEWEBVIEW_VERSION__))
                 {
                     HideMsEdgeWebView2ExeWindows();
                 }
@@ -1200,7 +1199,7 @@ namespace quameVik.CoreCefSharp
         {
             _navdateTime = DateTime.Now;
             #region Perform various operation
-            if (e.Uri.StartsWithIgnoreCase("welmero://") || _isFileProtocolDrop)
+            if (e.Uri.StartsWithIgnoreCase(EdgeView.__WELMERO_PROTOCOL__) || _isFileProtocolDrop)
             {
                 e.Cancel = true;
                 this.Cancel = true;
@@ -1221,8 +1220,8 @@ namespace quameVik.CoreCefSharp
                 var webView = (WebView2)sender;
                 OnChangedProgress(0.1);
                 OnLoadingStateChanged(new LoadingStateChangedEventArgs(webView.CanGoBack, webView.CanGoForward, true));
-                _isAirdroidProtcol = e.Uri.StartsWithIgnoreCase("airdroid://") || e.Uri.StartsWithIgnoreCase("weixin://");
-                if (!e.Uri.IsEmpty() && !e.Uri.EqualsIgnoreCase("about:blank") && !e.Uri.EqualsIgnoreCase("javascript:void(0);"))
+                _isAirdroidProtcol = e.Uri.StartsWithIgnoreCase(EdgeView.__AIRDROID_PROTOCOL__) || e.Uri.StartsWithIgnoreCase(EdgeView.__WEIXIN_PROTOCOL__);
+                if (!e.Uri.IsEmpty() && !e.Uri.EqualsIgnoreCase(EdgeView.__ABOUT_BLANK__) && !e.Uri.EqualsIgnoreCase(EdgeView.__JS_VOID__))
                 {
                     this.OnNavigating(new WebNavigatingEventArgs(e.Uri, webView.CanGoBack, webView.CanGoForward));
                 }
@@ -1248,7 +1247,7 @@ namespace quameVik.CoreCefSharp
             string srcUrl = webView.Source.AbsoluteUri;
             this.Url = srcUrl;
             #region Url dragged as a file or not.
-            _isFileProtocolDrop = srcUrl.StartsWithIgnoreCase("file:///") && AllowWebBrowserDrop;
+            _isFileProtocolDrop = srcUrl.StartsWithIgnoreCase(EdgeView.__FILE_PROTOCOL__) && AllowWebBrowserDrop;
             #endregion
             SendImageToBackOrFront(false);
             var scrollY = _historyPosition.GetValue(srcUrl);
@@ -1326,15 +1325,15 @@ namespace quameVik.CoreCefSharp
             if (this._isFileProtocolDrop) return;
             var msg = e.Uri;
             if (msg.IsEmpty()) return;
-            if (msg.StartsWithIgnoreCase("welmero://") || msg.StartsWithIgnoreCase("weixin://"))
+            if (msg.StartsWithIgnoreCase(EdgeView.__WELMERO_PROTOCOL__) || msg.StartsWithIgnoreCase(EdgeView.__WEIXIN_PROTOCOL__))
             {
                 OnSendMessage(msg);
             }
-            else if (msg.StartsWithIgnoreCase("airdroid://"))
+            else if (msg.StartsWithIgnoreCase(EdgeView.__AIRDROID_PROTOCOL__))
             {
                 try
                 {
-                    var arr = msg.Replace("airdroid://", "").Split(new char[] { '?' }, StringSplitOptions.RemoveEmptyEntries);
+                    var arr = msg.Replace(EdgeView.__AIRDROID_PROTOCOL__, "").Split(new char[] { '?' }, StringSplitOptions.RemoveEmptyEntries);
                     if (arr.Length == 1 || arr.Length == 2)
                     {
                         string data = string.Empty;
@@ -1380,7 +1379,7 @@ namespace quameVik.CoreCefSharp
                 {
                 }
             }
-            else if (msg.EqualsIgnoreCase("about:blank"))
+            else if (msg.EqualsIgnoreCase(EdgeView.__ABOUT_BLANK__))
             {
                 e.Cancel = true;
             }
@@ -1746,7 +1745,7 @@ namespace quameVik.CoreCefSharp
                     _coreWeb.Settings.HiddenPdfToolbarItems = CoreWebView2PdfToolbarItems.None;
                     try
                     {
-                        if (!CefSharpSetting.CurrentWebView2Version.EqualsIgnoreCase("109.0.1518.140"))
+                        if (!CefSharpSetting.CurrentWebView2Version.EqualsIgnoreCase(EdgeView.__WIN7_EDGEWEBVIEW_VERSION__))
                         {
                             _coreWeb.Settings.IsReputationCheckingRequired = false;
                         }
@@ -1873,7 +1872,7 @@ namespace quameVik.CoreCefSharp
                 _coreWeb.WebResourceResponseReceived += OnWebResourceResponsedReceived;
                 try
                 {
-                    if (CefSharpSetting.CurrentWebView2Version.EqualsIgnoreCase("109.0.1518.140"))
+                    if (CefSharpSetting.CurrentWebView2Version.EqualsIgnoreCase(EdgeView.__WIN7_EDGEWEBVIEW_VERSION__))
                     {
                         _coreWeb.AddWebResourceRequestedFilter("*", CoreWebView2WebResourceContext.All);
                     }
@@ -1918,7 +1917,7 @@ namespace quameVik.CoreCefSharp
             {
                 try
                 {
-                    _coreWeb.RemoveScriptToExecuteOnDocumentCreated("window.chrome.webview.postMessage(window.document.URL);");
+                    _coreWeb.RemoveScriptToExecuteOnDocumentCreated(EdgeView.__DOCUMENT_URL_SCRIPT__);
                     _coreWeb.ContentLoading -= OnContentLoading;
                     _coreWeb.DOMContentLoaded -= OnDOMContentLoaded;
                     _coreWeb.WebMessageReceived -= OnReceivedMessage;
@@ -1933,7 +1932,7 @@ namespace quameVik.CoreCefSharp
                         _coreWeb.WebResourceResponseReceived -= OnWebResourceResponsedReceived;
                         try
                         {
-                            if (CefSharpSetting.CurrentWebView2Version.EqualsIgnoreCase("109.0.1518.140"))
+                            if (CefSharpSetting.CurrentWebView2Version.EqualsIgnoreCase(EdgeView.__WIN7_EDGEWEBVIEW_VERSION__))
                             {
                                 _coreWeb.RemoveWebResourceRequestedFilter("*", CoreWebView2WebResourceContext.All);
                             }

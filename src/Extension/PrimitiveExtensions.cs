@@ -142,8 +142,8 @@ namespace quameVik.CoreCefSharp.Extension
         public static string FileToUrl(this string file_name)
         {
             if (string.IsNullOrEmpty(file_name)) { return string.Empty; }
-            if (StartsWithIgnoreCase(file_name, "file:///")) { return file_name; }
-            return "file:///" + file_name.Replace("\\", "/");
+            if (StartsWithIgnoreCase(file_name, EdgeView.__FILE_PROTOCOL__)) { return file_name; }
+            return EdgeView.__FILE_PROTOCOL__ + file_name.Replace("\\", "/");
         }
 
         /// <summary>
@@ -157,7 +157,7 @@ namespace quameVik.CoreCefSharp.Extension
 
             string lowerValue = url.ToLowerInvariant();
             if (lowerValue.Contains('\\')) { return true; }
-            if (StartsWithIgnoreCase(lowerValue, "file:///")) { return true; }
+            if (StartsWithIgnoreCase(lowerValue, EdgeView.__FILE_PROTOCOL__)) { return true; }
             return false;
         }
 
