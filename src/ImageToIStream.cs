@@ -44,13 +44,13 @@ namespace quameVik.CoreCefSharp
             SeekOrigin so;
             switch (dwOrigin)
             {
-                case 0: //STREAM_SEEK_SET
+                case StreamSeek.STREAM_SEEK_SET:
                     so = SeekOrigin.Begin;
                     break;
-                case 1: //STREAM_SEEK_CUR
+                case StreamSeek.STREAM_SEEK_CUR:
                     so = SeekOrigin.Current;
                     break;
-                case 2: //STREAM_SEEK_END
+                case StreamSeek.STREAM_SEEK_END:
                     so = SeekOrigin.End;
                     break;
                 default:
