@@ -73,7 +73,7 @@ namespace quameVik.CoreCefSharp
         /// <summary>
         /// 日志严重级别
         /// </summary>
-        internal static CefLogSeverity Logseverity;
+        internal static CefLogSeverity LogSeverity;
 
         internal static bool InnerFormatJson = false;
 
@@ -177,7 +177,7 @@ namespace quameVik.CoreCefSharp
                                            string browserExecutableFolder = "",
                                            string lang = "zh-CN")
         {
-            Logseverity = severity;
+            LogSeverity = severity;
             LangName = lang;
 
             // An empty argument keeps the default fixed-version folder.
@@ -186,11 +186,11 @@ namespace quameVik.CoreCefSharp
                 BrowserExecutableFolder = browserExecutableFolder;
             }
             string logFolderFinal;
-            string strCompareLogFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "CefSharp");
+            string defaultLogFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "CefSharp");
 
             if (logFolder.IsEmpty())
             {
-                logFolderFinal = strCompareLogFolder;
+                logFolderFinal = defaultLogFolder;
             }
             else
             {
@@ -211,7 +211,7 @@ namespace quameVik.CoreCefSharp
             // once, and that result is not checked.
             if (!logFolderFinal.CreateDirectory())
             {
-                logFolderFinal = strCompareLogFolder;
+                logFolderFinal = defaultLogFolder;
                 logFolderFinal.CreateDirectory();
             }
 
@@ -237,7 +237,7 @@ namespace quameVik.CoreCefSharp
             if (!IsInstalledWebView2(out string userEdgeVer))
             {
                 // On failure IsInitialized stays false and LogFolder, ExecutableFolder and the
-                // debug flags are not set. Logseverity, LangName and BrowserExecutableFolder have
+                // debug flags are not set. LogSeverity, LangName and BrowserExecutableFolder have
                 // already changed by this point.
                 LogContext.Close();
                 return false;

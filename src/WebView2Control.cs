@@ -25,7 +25,7 @@ namespace quameVik.CoreCefSharp
     // https://github.com/MicrosoftEdge/WebView2Feedback/discussions/428
     public class WebView2Control : Control
     {
-        private const int CNST_SIZE = 16;
+        private const int LOADING_GIF_SIZE = 16;
         private PictureBox _picLoading;
         private bool _bIsShowGif = true;
         private bool _IsParentForm = false;
@@ -40,7 +40,7 @@ namespace quameVik.CoreCefSharp
         internal CoreWebView2 _coreWeb;
         private DateTime _navdateTime;
         private bool _isDisposed;
-        private bool _isAirdroidProtcol;
+        private bool _isAirdroidProtocol;
         private bool _InitializedCoreWebView2 = false;
         private bool _enabledContextMenu = false;
         private bool _scrollBack = false;
@@ -404,8 +404,8 @@ namespace quameVik.CoreCefSharp
                 ((ISupportInitialize)(_picLoading)).BeginInit();
                 _picLoading.BackgroundImageLayout = ImageLayout.Stretch;
                 _picLoading.Image = Properties.Resources.loading_16;
-                _picLoading.Size = new Size(CNST_SIZE, CNST_SIZE);
-                _picLoading.Location = new Point((this.Width - CNST_SIZE) / 2, (this.Height - CNST_SIZE) / 2);
+                _picLoading.Size = new Size(LOADING_GIF_SIZE, LOADING_GIF_SIZE);
+                _picLoading.Location = new Point((this.Width - LOADING_GIF_SIZE) / 2, (this.Height - LOADING_GIF_SIZE) / 2);
                 _picLoading.TabStop = false;
                 _picLoading.Name = "Loading_Picture";
                 _picLoading.TabIndex = 1;
@@ -477,7 +477,7 @@ namespace quameVik.CoreCefSharp
         }
         private void HideMsEdgeWebView2ExeWindows()
         {
-            if (CefSharpSetting.Logseverity != CefLogSeverity.Disable || CefSharpSetting.DisabledWebSecurity)
+            if (CefSharpSetting.LogSeverity != CefLogSeverity.Disable || CefSharpSetting.DisabledWebSecurity)
             {
                 try
                 {
@@ -1220,7 +1220,7 @@ namespace quameVik.CoreCefSharp
                 var webView = (WebView2)sender;
                 OnChangedProgress(0.1);
                 OnLoadingStateChanged(new LoadingStateChangedEventArgs(webView.CanGoBack, webView.CanGoForward, true));
-                _isAirdroidProtcol = e.Uri.StartsWithIgnoreCase(EdgeView.__AIRDROID_PROTOCOL__) || e.Uri.StartsWithIgnoreCase(EdgeView.__WEIXIN_PROTOCOL__);
+                _isAirdroidProtocol = e.Uri.StartsWithIgnoreCase(EdgeView.__AIRDROID_PROTOCOL__) || e.Uri.StartsWithIgnoreCase(EdgeView.__WEIXIN_PROTOCOL__);
                 if (!e.Uri.IsEmpty() && !e.Uri.EqualsIgnoreCase(EdgeView.__ABOUT_BLANK__) && !e.Uri.EqualsIgnoreCase(EdgeView.__JS_VOID__))
                 {
                     this.OnNavigating(new WebNavigatingEventArgs(e.Uri, webView.CanGoBack, webView.CanGoForward));
@@ -1262,7 +1262,7 @@ namespace quameVik.CoreCefSharp
             {
                 OnChangedProgress(1);
                 OnLoadingStateChanged(new LoadingStateChangedEventArgs(webView.CanGoBack, webView.CanGoForward, false));
-                OnDocumentAvailabled(sender, null);
+                OnDocumentAvailable(sender, null);
                 OnNavigated(new WebNavigatedEventArgs(webView.Source.AbsoluteUri, webView.CanGoBack, webView.CanGoForward, e.HttpStatusCode));
                 if (_scrollBack)
                 {
@@ -1271,7 +1271,7 @@ namespace quameVik.CoreCefSharp
             }
             else
             {
-                if (this._isAirdroidProtcol) { _webView2AsyncWait?.Set(); return; }
+                if (this._isAirdroidProtocol) { _webView2AsyncWait?.Set(); return; }
                 CefErrorCode cefErrorCode = CefErrorCode.None;
                 string strErrorText = "None";
                 switch (e.WebErrorStatus)
@@ -1385,7 +1385,7 @@ namespace quameVik.CoreCefSharp
             }
             LogContext.Log($"Control Name:{this.Name}, Url={e.Uri}, NavigationId={e.NavigationId}");
         }
-        private void OnFrameNavigationCompeled(object sender, CoreWebView2NavigationCompletedEventArgs e)
+        private void OnFrameNavigationCompleted(object sender, CoreWebView2NavigationCompletedEventArgs e)
         {
             if (this._isFileProtocolDrop)
             {
@@ -1555,7 +1555,7 @@ namespace quameVik.CoreCefSharp
                 LogContext.Log($"Control Name:{this.Name}==>{e.IsNewDocument}");
             }
         }
-        private void OnWebResourceResponsedReceived(object sender, CoreWebView2WebResourceResponseReceivedEventArgs e)
+        private void OnWebResourceResponseReceived(object sender, CoreWebView2WebResourceResponseReceivedEventArgs e)
         {
             var response = e.Response;
             if (response != null && response.StatusCode != 200)
@@ -1594,7 +1594,7 @@ namespace quameVik.CoreCefSharp
                 this.ChangedProgress?.Invoke(this, progress);                
             });
         }
-        private void OnDocumentAvailabled(object sender, EventArgs e)
+        private void OnDocumentAvailable(object sender, EventArgs e)
         {
             EdgeView.UITaskFactory?.StartNew(() =>
             {
@@ -1661,7 +1661,7 @@ namespace quameVik.CoreCefSharp
                   .Append("--disable-gpu-watchdog ")
                   .Append("--allow-file-access-from-files ");
                 CefSharpSetting.DisabledWebSecurity = File.Exists(Path.Combine(Environment.CurrentDirectory, "web.dll"));
-                if (CefSharpSetting.Logseverity != CefLogSeverity.Disable || CefSharpSetting.DisabledWebSecurity == true)
+                if (CefSharpSetting.LogSeverity != CefLogSeverity.Disable || CefSharpSetting.DisabledWebSecurity == true)
                 {
                     if (CefSharpSetting.DisabledWebSecurity == true)
                     {
@@ -1862,14 +1862,14 @@ namespace quameVik.CoreCefSharp
             _coreWeb.DOMContentLoaded += OnDOMContentLoaded;
             _coreWeb.WebMessageReceived += OnReceivedMessage;
             _coreWeb.FrameNavigationStarting += OnFrameNavigationStarting;
-            _coreWeb.FrameNavigationCompleted += OnFrameNavigationCompeled;
+            _coreWeb.FrameNavigationCompleted += OnFrameNavigationCompleted;
             _coreWeb.ProcessFailed += OnProcessFailed;
             if (IsDebugLog || CefSharpSetting.DisabledWebSecurity)
             {
                 _coreWeb.ServerCertificateErrorDetected += OnWebView2ServerErrorDetected;
                 _coreWeb.SourceChanged += OnWebView2SourceChanged;                
                 _coreWeb.NewWindowRequested += OnNewWindowRequested;
-                _coreWeb.WebResourceResponseReceived += OnWebResourceResponsedReceived;
+                _coreWeb.WebResourceResponseReceived += OnWebResourceResponseReceived;
                 try
                 {
                     if (CefSharpSetting.CurrentWebView2Version.EqualsIgnoreCase(EdgeView.__WIN7_EDGEWEBVIEW_VERSION__))
@@ -1922,14 +1922,14 @@ namespace quameVik.CoreCefSharp
                     _coreWeb.DOMContentLoaded -= OnDOMContentLoaded;
                     _coreWeb.WebMessageReceived -= OnReceivedMessage;
                     _coreWeb.FrameNavigationStarting -= OnFrameNavigationStarting;
-                    _coreWeb.FrameNavigationCompleted -= OnFrameNavigationCompeled;
+                    _coreWeb.FrameNavigationCompleted -= OnFrameNavigationCompleted;
                     _coreWeb.ProcessFailed -= OnProcessFailed;
                     if (IsDebugLog || CefSharpSetting.DisabledWebSecurity)
                     {
                         _coreWeb.ServerCertificateErrorDetected -= OnWebView2ServerErrorDetected;
                         _coreWeb.SourceChanged -= OnWebView2SourceChanged;
                         _coreWeb.NewWindowRequested -= OnNewWindowRequested;
-                        _coreWeb.WebResourceResponseReceived -= OnWebResourceResponsedReceived;
+                        _coreWeb.WebResourceResponseReceived -= OnWebResourceResponseReceived;
                         try
                         {
                             if (CefSharpSetting.CurrentWebView2Version.EqualsIgnoreCase(EdgeView.__WIN7_EDGEWEBVIEW_VERSION__))

@@ -116,8 +116,8 @@ namespace quameVik.CoreCefSharp.Extension
         /// <param name="args"></param>
         public static void ExecuteScriptAsync(this WebView2 webView, string methodName, params object[] args)
         {
-            string scriptSteam = GetScriptForJavascriptMethodWithArgs(methodName, args);
-            webView?.CoreWebView2?.ExecuteScriptAsync(scriptSteam);
+            string script = GetScriptForJavascriptMethodWithArgs(methodName, args);
+            webView?.CoreWebView2?.ExecuteScriptAsync(script);
         }
 
     }

@@ -154,11 +154,11 @@ namespace quameVik.CoreCefSharp.Logger
         /// Written and flushed at once, under _lock, so that no entry is lost to a write or flush
         /// still running. GetBytes emits no BOM, and each entry gets an extra CRLF.
         /// </summary>
-        private static void WriteFileStream(string fs)
+        private static void WriteFileStream(string text)
         {
             try
             {
-                byte[] buffer = new UTF8Encoding(true).GetBytes(fs + "\r\n");
+                byte[] buffer = new UTF8Encoding(true).GetBytes(text + "\r\n");
                 _writer?.Write(buffer, 0, buffer.Length);
                 _writer?.Flush();
             }
