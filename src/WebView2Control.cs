@@ -693,8 +693,7 @@ namespace quameVik.CoreCefSharp
         public void ScrollTo(Point pt)
         {
             if (pt.Y == 0) return;
-            string script = $"window.scrollTo({pt.X}, {pt.Y});";
-            script = "window.scrollTo({top: " + $"{pt.Y}, " + "behavior: 'smooth'});";
+            string script = "window.scrollTo({top: " + $"{pt.Y}, " + "behavior: 'smooth'});";
             LogContext.Log($"Scroll:{script}", nameof(ScrollTo));
             try
             {

@@ -89,7 +89,7 @@ namespace quameVik.CoreCefSharp.Logger
                     sb.Append($"{ConvertToEast8Time(DateTime.Now):MM/dd HH:mm:ss.ffff}\t")
                         .Append(fileName + "\t" + msg + "\t" + "(" + funcName + ")\r\n");
 
-                    WriteFileStream($"{sb.ToString()}");
+                    WriteFileStream(sb.ToString());
                 }
             }
             catch { }
