@@ -110,9 +110,7 @@ namespace quameVik.CoreCefSharp.Logger
                         var dt = DateTime.Now;
                         string strEndTime = "End to write log on " + $"East 8 TimeZone:{ConvertToEast8Time(dt):yyyy-MM-dd HH:mm:ss}, " + $"Local TimeZone:{dt:yyyy-MM-dd HH:mm:ss}\r\n";
 
-                        var buffer = new UTF8Encoding(true).GetBytes(strEndTime + "\r\n");
-                        _writer?.Write(buffer, 0, buffer.Length);
-                        _writer?.Flush();
+                        WriteFileStream(strEndTime);
                     }
                     catch { }
                     finally
